@@ -89,7 +89,7 @@ namespace dornenix {
 			}
 			// Lets grouped queries run in linq2db without grouping guard errors.
 			LinqToDB.Common.Configuration.Linq.GuardGrouping = false;
-			if(Environment.UserInteractive)
+			if(WinService.PvWinService.UserInteractive)
 			{
 				QualaraDataHelper.LogEvent(DorneNixHelper.Identity, CeresModule.SvcId, CeresModule.SvcName, "Запуск службы в консольном режиме");
 				QualaraDataHelper.FlushDbLog();
@@ -145,13 +145,14 @@ namespace dornenix {
 						QualaraHelper.WriteException(Log, ex, ex.ToString());
 					}
 				}
+				Test.TestClass.TestAll();
 			}
 
 			// As a service this always runs; from the console only on confirmation.
-			if(!Environment.UserInteractive || Test.TestClass.PromptUserYesNo(0, "Начать работу в режиме службы"))
+			if(!WinService.PvWinService.UserInteractive || Test.TestClass.PromptUserYesNo(0, "Начать работу в режиме службы"))
 			{
 				WinService.PvWinService.Run(args, WorkerProc);
-				if(Environment.UserInteractive)
+				if(WinService.PvWinService.UserInteractive)
 				{
 					// Keeps the console process alive while the worker thread runs.
 					while(true)

@@ -11,7 +11,7 @@ using System.Text;
 
 namespace dornenix.Test
 {
-    static class TestClass
+    static partial class TestClass
     {
         static void TestNarZakaz()
         {

@@ -16,6 +16,14 @@ namespace dornenix.WinService
         public static Thread WorkerThread;
         public static ThreadStart WorkerProc { get; set; }
 
+        /// <summary>
+        /// Mono's Environment.UserInteractive is always false, so under Mono the program counts as
+        /// interactive unless mono-service hosts it.
+        /// </summary>
+        internal static bool UserInteractive => Type.GetType("Mono.Runtime") == null
+            ? Environment.UserInteractive
+            : !Environment.GetCommandLineArgs()[0].EndsWith("mono-service.exe", StringComparison.OrdinalIgnoreCase);
+
         internal static void FlushLog()
         {
             try
@@ -131,7 +139,7 @@ namespace dornenix.WinService
         {
             WorkerProc = workerProc;
 
-            if (Environment.UserInteractive)
+            if (UserInteractive)
             {
                 try
                 {
