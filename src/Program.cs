@@ -214,9 +214,8 @@ namespace dornenix {
 			{
 				if(triggers.ContainsKey(time))
 				{
-					// Throws if the same time appears twice in one key's list, because the action
-					// key is then added twice to the same dictionary.
-					triggers[time].Add(actions.Key, actions.Value);
+					// A time that appears twice in one key's list collapses into one entry.
+					triggers[time][actions.Key] = actions.Value;
 				}
 				else
 				{
@@ -259,10 +258,15 @@ namespace dornenix {
 					// A trigger fires only within the first 60 seconds after its time; with a
 					// 5-second poll it is seen about a dozen times in that window, so the Date
 					// advance below is what stops repeats. If the loop stalls past the window,
-					// that day's run is skipped and the trigger stays on the old date until
-					// skipped again each minute.
-					if(now <= date || delta >= TimeSpan.FromSeconds(60))
+					// that run is skipped and the trigger moves to the same time of day on the
+					// next day that is still ahead.
+					if(now <= date)
 					{
+						continue;
+					}
+					if(delta >= TimeSpan.FromSeconds(60))
+					{
+						triggers[i].Date = date.AddDays(delta.Days + 1);
 						continue;
 					}
 					foreach(var pair in trg.Actions)
@@ -323,7 +327,7 @@ namespace dornenix {
 							// again.
 							ctx.APP_settings.Where(f => f.uidApp == CeresModule.SvcId)
 								.Where(f => f.key == key)
-								.Set(f => f.contents, string.Empty)
+								.Set(f => f.contents, (string)null)
 								.Update();
 							QualaraDataHelper.LogEvent(DorneNixHelper.Identity, CeresModule.SvcId, CeresModule.SvcName, "Обновление данных [" + key + "] по запросу ");
 							await QualaraHelper.StartNewThreadTask(trg);

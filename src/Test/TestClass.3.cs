@@ -334,6 +334,7 @@ WHERE
                         wellId.uidSmbWell, true, true, true, true, true
                         , 200, 200, 200, 40, 2, 2, true
                     );
+                    ++_callCount;
                     Console.WriteLine(wellInfo.BitPositions.Length);
                     if (wellInfo.BitPositions.Length != 0)
                         Console.WriteLine(wellInfo.BitPositions.ToArray());

@@ -121,9 +121,9 @@ namespace Qualara.Scheduler.Services
                 return;
             }
 
-            // A role maps to the single company of its profile; a profile without a company makes
-            // Value throw.
-            var dzos = udpCtx.udp_Profiles.Where(t => t.id == roleId).Select(t => t.uidCompany!.Value).ToArray();
+            // A role maps to the single company of its profile; a profile without a company is
+            // skipped.
+            var dzos = udpCtx.udp_Profiles.Where(t => t.id == roleId).Where(t => t.uidCompany.HasValue).Select(t => t.uidCompany!.Value).ToArray();
 
             if (!dzos.Any())
             {

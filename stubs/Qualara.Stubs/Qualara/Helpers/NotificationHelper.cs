@@ -1,8 +1,10 @@
 // Replacement of the product's qualara.Helpers assembly (missing here): mail notifications sent by
 // SmtpClient as App.config's system.net/mailSettings sets it.
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Security.Principal;
 using System.Text;
@@ -36,8 +38,11 @@ namespace qualara.Helpers
 			string[] emails;
 			using (var udpCtx = QualaraDataHelper.CreateUdpsysContext())
 				emails = udpCtx.udp_Users.Where(u => names.Contains(u.name) && u.email != null).Select(u => u.email).ToArray();
+			var smtp = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+			// Mono's SmtpClient takes the host and the sender from the configuration, but not the
+			// delivery method and the pickup folder.
 			using (var message = new MailMessage { Subject = subject, Body = modifyBody?.Invoke(body) ?? body, IsBodyHtml = true, BodyEncoding = Encoding.UTF8 })
-			using (var client = new SmtpClient())
+			using (var client = new SmtpClient { DeliveryMethod = smtp.DeliveryMethod, PickupDirectoryLocation = smtp.SpecifiedPickupDirectory.PickupDirectoryLocation })
 			{
 				foreach (var address in (to ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Concat(emails))
 					message.To.Add(address.Trim());
