@@ -7,7 +7,11 @@ namespace Qualara.Db
 	/// <summary>The Qualara database (connection string DraledexDatabaseServer).</summary>
 	public class QualaraContext : DataConnection
 	{
-		public QualaraContext() : base("DraledexDatabaseServer") { }
+		/// <summary>Commands time out after 30 seconds, as on SQL Server, unless a caller changes it.</summary>
+		public QualaraContext() : base("DraledexDatabaseServer")
+		{
+			CommandTimeout = 30;
+		}
 
 		public ITable<APP_settings> APP_settings => GetTable<APP_settings>();
 		public ITable<APP_ref_application> APP_ref_application => GetTable<APP_ref_application>();
