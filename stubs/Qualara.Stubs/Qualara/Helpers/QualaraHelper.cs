@@ -35,7 +35,8 @@ namespace qualara.Helpers
 		/// <summary>Runs the function on a new thread of the given apartment and waits there for its task.</summary>
 		public static Task<T> StartNewThreadTask<T>(Func<Task<T>> function, ApartmentState state)
 		{
-			var completion = new TaskCompletionSource<T>();
+			// The awaiting code goes on elsewhere, not inside SetResult on this thread.
+			var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 			var thread = new Thread(() =>
 			{
 				try
