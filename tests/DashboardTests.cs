@@ -125,14 +125,42 @@ namespace Qualara.Scheduler.Tests
 			Support.Sql("DELETE FROM QUALARA_report");
 			var target = new MemoryTarget { Layout = "${message}" };
 			NLog.Config.SimpleConfigurator.ConfigureForTargetLogging(target, LogLevel.Info);
-			var serviceType = Support.Type("Qualara.Scheduler.Services.DashboardService");
-			var service = Activator.CreateInstance(serviceType, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { LogManager.GetLogger("test") }, null);
 
-			serviceType.GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
-				.Invoke(service, new object[] { (int?)id, Guid.NewGuid(), "subject" });
+			Send(method, id, Guid.NewGuid());
 
 			Assert.Contains(message, target.Logs);
 			Assert.Equal(0L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM QUALARA_report")));
+		}
+
+		[Fact]
+		public void SendReport_FailsWhenTheReportIsNotBuiltInTime()
+		{
+			Users("INSERT INTO udp_Users VALUES (1, 'ivanov', 'ivanov@example.org')",
+				$"INSERT INTO udp_Profiles VALUES (5, '{Company}')",
+				"INSERT INTO udp_UserProfiles VALUES (1, 5)");
+			Support.Sql("DELETE FROM QUALARA_report");
+			Support.Setting("DashboardReportTimeout", "00:00:03");
+			try
+			{
+				// No report builder builds this report type, so the report is never finished.
+				var send = (System.Threading.Tasks.Task)Send("SendReportToUser", 1, Guid.NewGuid());
+				var error = Assert.Throws<AggregateException>(() => send.Wait(30000));
+				Assert.IsType<TimeoutException>(error.InnerException);
+			}
+			finally
+			{
+				Support.Setting("DashboardReportTimeout", null);
+			}
+			Assert.Equal(1L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM QUALARA_report WHERE timeCreationEnd IS NULL")));
+		}
+
+		/// <summary>Calls DashboardService.SendReportToUser or SendReportToRole; gives what it returns.</summary>
+		private static object Send(string method, int id, Guid reportType)
+		{
+			var serviceType = Support.Type("Qualara.Scheduler.Services.DashboardService");
+			var service = Activator.CreateInstance(serviceType, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { LogManager.GetLogger("test") }, null);
+			return serviceType.GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(service, new object[] { (int?)id, reportType, "subject" });
 		}
 	}
 }

@@ -58,7 +58,7 @@ namespace Qualara.Scheduler.Services
                 httpClient.GetAsync(apiUrl).ContinueWith(
                     taskwithresponse =>
                     {
-                        var response = taskwithresponse.Result;
+                        using var response = taskwithresponse.Result;
                         var jsonString = response.Content.ReadAsStringAsync();
                         jsonString.Wait();
 
@@ -81,11 +81,11 @@ namespace Qualara.Scheduler.Services
         {
             if (item.UserId.HasValue)
             {
-                SendReportToUser(item.UserId, QualaraReportHelper.КПЭ_По_Бурению_И_ЗБС, KpiReportHeader);
+                SendReportToUser(item.UserId, QualaraReportHelper.КПЭ_По_Бурению_И_ЗБС, KpiReportHeader).Wait();
             }
             else
             {
-                SendReportToRole(item.RoleId, QualaraReportHelper.КПЭ_По_Бурению_И_ЗБС, KpiReportHeader);
+                SendReportToRole(item.RoleId, QualaraReportHelper.КПЭ_По_Бурению_И_ЗБС, KpiReportHeader).Wait();
             }
         }
 
@@ -93,23 +93,22 @@ namespace Qualara.Scheduler.Services
         {
             if (item.UserId.HasValue)
             {
-                SendReportToUser(item.UserId, QualaraReportHelper.РейтингДоПоБурению, DzoRatingHeader);
+                SendReportToUser(item.UserId, QualaraReportHelper.РейтингДоПоБурению, DzoRatingHeader).Wait();
             }
             else
             {
-                SendReportToRole(item.RoleId, QualaraReportHelper.РейтингДоПоБурению, DzoRatingHeader);
+                SendReportToRole(item.RoleId, QualaraReportHelper.РейтингДоПоБурению, DzoRatingHeader).Wait();
             }
         }
 
         /// <summary>
-        /// async void means callers cannot await completion or observe exceptions; the method
-        /// returns at the first await.
+        /// The task ends when the mail is sent, or with the exception that stopped it.
         /// </summary>
-        internal async void SendReportToRole(int? roleId, Guid reportType, string subject)
+        internal async Task SendReportToRole(int? roleId, Guid reportType, string subject)
         {
             // The identity is captured before the first await and carried through so report
             // creation and polling run under the same account.
-            var identity = WindowsIdentity.GetCurrent();
+            using var identity = WindowsIdentity.GetCurrent();
 
             using var udpCtx = QualaraDataHelper.CreateUdpsysContext();
             var users = udpCtx.udp_UserProfiles.Where(up => up.idProfile == roleId)
@@ -159,10 +158,15 @@ namespace Qualara.Scheduler.Services
                 using (var ctx = QualaraDataHelper.CreateWellsiteContext(identity))
                 {
                     QUALARA_report report;
-                    // Polls every 2 seconds until the report row has a creation end time; there is
-                    // no timeout, so a report that never finishes keeps this loop running.
+                    // Polls every 2 seconds until the report row has a creation end time; a report
+                    // not built within DashboardReportTimeout (one hour by default) fails the send.
+                    var deadline = DateTime.Now + TimeSpan.Parse(ConfigurationManager.AppSettings.Get("DashboardReportTimeout") ?? "01:00:00");
                     while ((report = ctx.QUALARA_report.FirstOrDefault(t => t.dbid == rGuid.Dbid))?.timeCreationEnd == null)
+                    {
+                        if (DateTime.Now > deadline)
+                            throw new TimeoutException($"Отчёт {rGuid.Dbid} не построен за отведённое время");
                         await Task.Delay(TimeSpan.FromSeconds(2));
+                    }
 
                     NotificationHelper.SendNotification(identity, "DashboardBody", subject, null,
                         users,
@@ -177,11 +181,11 @@ namespace Qualara.Scheduler.Services
         }
 
         /// <summary>
-        /// Same fire-and-forget behaviour as SendReportToRole.
+        /// The task ends as SendReportToRole's does.
         /// </summary>
-        public async void SendReportToUser(int? userId, Guid reportType, string subject)
+        public async Task SendReportToUser(int? userId, Guid reportType, string subject)
         {
-            var identity = WindowsIdentity.GetCurrent();
+            using var identity = WindowsIdentity.GetCurrent();
 
             using var udpCtx = QualaraDataHelper.CreateUdpsysContext();
             var user = udpCtx.udp_Users.SingleOrDefault(t => t.id == userId);
