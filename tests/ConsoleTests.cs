@@ -35,13 +35,21 @@ namespace Qualara.Scheduler.Tests
 		{
 			foreach (var table in new[] { "TblNarZakaz", "TblNarZakazWell", "TblNarZakaz2Object", "TblSmbWell" })
 				Support.Sql($"DELETE FROM {table}");
-			Guid order1 = Guid.NewGuid(), order2 = Guid.NewGuid(), cluster1 = Guid.NewGuid(), cluster2 = Guid.NewGuid();
+			Guid order1 = Guid.NewGuid(), order2 = Guid.NewGuid(), cluster1 = Guid.NewGuid(), cluster2 = Guid.NewGuid(), object1 = Guid.NewGuid(), object2 = Guid.NewGuid();
 			Guid sheetPrefix = Guid.NewGuid(), sheetSimilar = Guid.NewGuid(), sheetOther = Guid.NewGuid();
 			Guid wellPrefix = Guid.NewGuid(), wellSimilar = Guid.NewGuid(), wellOther = Guid.NewGuid(), wellOtherCompany = Guid.NewGuid();
 			var company = new Guid("466D752E-577E-4CAA-BBA6-F5B5DCB60661");
 			var file = Encoding.UTF8.GetBytes("наряд-заказ");
 			foreach (var (order, cluster) in new[] { (order1, cluster1), (order2, cluster2) })
 				Support.Sql("INSERT INTO TblNarZakaz (dbid, fileBytes, uidSmbCluster, timeCreation) VALUES (@p0, @p1, @p2, NOW())", order, file, cluster);
+			// Each order already has a link of its own; two more linked orders have no file.
+			var noFile = new[] { Guid.NewGuid(), Guid.NewGuid() };
+			foreach (var (order, linked) in new[] { (order1, object1), (order2, object2), (noFile[0], Guid.NewGuid()), (noFile[1], Guid.NewGuid()) })
+			{
+				if (noFile.Contains(order))
+					Support.Sql("INSERT INTO TblNarZakaz (dbid, timeCreation) VALUES (@p0, NOW())", order);
+				Support.Sql("INSERT INTO TblNarZakaz2Object (dbid, uidNarZakaz, uidObject) VALUES (@p0, @p1, @p2)", Guid.NewGuid(), order, linked);
+			}
 			foreach (var (sheet, name) in new[] { (sheetPrefix, "Скв 101 бис"), (sheetSimilar, "Скважина 1234567"), (sheetOther, "Скв 2020") })
 				Support.Sql("INSERT INTO TblNarZakazWell (dbid, uidNarZakaz, sheetName) VALUES (@p0, @p1, @p2)", sheet, order1, name);
 			foreach (var (well, wellCompany, name) in new[] { (wellPrefix, company, "Скв 101"), (wellSimilar, company, "Скважина 1234568"), (wellOther, company, "Скв 2021"), (wellOtherCompany, Guid.NewGuid(), "Скв 101") })
@@ -63,13 +71,42 @@ namespace Qualara.Scheduler.Tests
 			Assert.Null(Link(wellOther));
 			Assert.Null(Link(wellOtherCompany));
 
-			// Both orders carry the same file: one is kept, with both cluster links moved to it.
-			var kept = Support.Sql("SELECT dbid FROM TblNarZakaz").ToString();
-			Assert.Equal(1L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblNarZakaz")));
-			Assert.Null(Support.Sql("SELECT uidSmbCluster FROM TblNarZakaz"));
-			Assert.Equal(string.Concat(MD5.Create().ComputeHash(file).Select(b => b.ToString("x2"))), Support.Sql("SELECT hashValue FROM TblNarZakaz"));
-			Assert.Equal(2L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblNarZakaz2Object WHERE uidNarZakaz = @p0 AND uidObject IN (@p1, @p2)", kept, cluster1, cluster2)));
-			Assert.Equal(0L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblNarZakaz2Object WHERE uidNarZakaz <> @p0", kept)));
+			// Both orders carry the same file: one is kept, with all their links moved to it.
+			var kept = Support.Sql("SELECT dbid FROM TblNarZakaz WHERE hashValue IS NOT NULL").ToString();
+			Assert.Equal(1L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblNarZakaz WHERE hashValue IS NOT NULL")));
+			Assert.Null(Support.Sql("SELECT uidSmbCluster FROM TblNarZakaz WHERE dbid = @p0", kept));
+			Assert.Equal(string.Concat(MD5.Create().ComputeHash(file).Select(b => b.ToString("x2"))), Support.Sql("SELECT hashValue FROM TblNarZakaz WHERE dbid = @p0", kept));
+			Assert.Equal(4L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblNarZakaz2Object WHERE uidNarZakaz = @p0 AND uidObject IN (@p1, @p2, @p3, @p4)", kept, cluster1, cluster2, object1, object2)));
+			// Orders without a file have no hash and are no duplicates of each other.
+			foreach (var order in noFile)
+				Assert.Equal(1L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblNarZakaz2Object WHERE uidNarZakaz = @p0", order)));
+			Assert.Equal(6L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblNarZakaz2Object")));
+		}
+
+		[Fact]
+		public void DeleteOldData_DeletesDuplicateContractsAndSetItemsWithinASet()
+		{
+			foreach (var table in new[] { "QUALARA_doc_contract", "QUALARA_doc_object", "TblSapCalculationSetItems" })
+				Support.Sql($"DELETE FROM {table}");
+			foreach (var contract in new[] { Guid.NewGuid(), Guid.NewGuid() })
+				Support.Sql("INSERT INTO QUALARA_doc_contract (dbid, lotusDocumentID, externalID) VALUES (@p0, 'L-1', 'K-1')", contract);
+			Guid set1 = Guid.NewGuid(), set2 = Guid.NewGuid();
+			foreach (var set in new[] { set1, set1, set2 })
+				Support.Sql("INSERT INTO TblSapCalculationSetItems (dbid, uidSet, CostItem, CostCategoryItem, EkubrdService) VALUES (@p0, @p1, 'Статья', 'Категория', 'Услуга')", Guid.NewGuid(), set);
+
+			Support.Call(TestClass, "DeleteOldData");
+
+			Assert.Equal(1L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM QUALARA_doc_contract")));
+			Assert.Equal(1L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblSapCalculationSetItems WHERE uidSet = @p0", set1)));
+			Assert.Equal(1L, Convert.ToInt64(Support.Sql("SELECT COUNT(*) FROM TblSapCalculationSetItems WHERE uidSet = @p0", set2)));
+		}
+
+		[Theory]
+		[InlineData("float", false, "double")]
+		[InlineData("numeric", true, "decimal?")]
+		public void GetDotNetType_MapsSqlNumbersWithoutLoss(string sqlType, bool isNullable, string expected)
+		{
+			Assert.Equal(expected, Support.Call(TestClass, "GetDotNetType", sqlType, isNullable));
 		}
 
 		[Theory]

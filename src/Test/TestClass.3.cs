@@ -337,7 +337,7 @@ WHERE
                     ++_callCount;
                     Console.WriteLine(wellInfo.BitPositions.Length);
                     if (wellInfo.BitPositions.Length != 0)
-                        Console.WriteLine(wellInfo.BitPositions.ToArray());
+                        Console.WriteLine(wellInfo.BitPositions.FormatJson());
                 }
                 var stop = DateTime.Now - start;
                 Console.WriteLine("Общее время выполнения, сек: {0:F2}", stop.TotalSeconds);

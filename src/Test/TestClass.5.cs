@@ -109,24 +109,25 @@ namespace dornenix.Test
             // дедупликация ЗН
             var nz2Object = db.GetTable<TblNarZakaz>()
                 .Join(db.GetTable<TblNarZakaz2Object>(), nz => nz.dbid, nz2O => nz2O.uidNarZakaz, (nz, nz2O) => new { dbid = nz.dbid, hashValue = nz.hashValue, uidObject = nz2O.uidObject })
+                .Where(f => f.hashValue != null)
                 .ToLookup(f => f.hashValue, f => new { f.dbid, f.uidObject });
 
             // Orders with identical file hashes form one group; the first entry is kept and the
-            // rest are repointed to it and deleted.
+            // rest are repointed to it and deleted. Orders without a hash are left alone.
             foreach (var firstNZ in nz2Object)
             {
                 var delNZs = firstNZ.ToArray();
                 var savedNZ = delNZs[0];
 
                 // An order with several link rows appears more than once, so entries equal to the
-                // kept order are skipped.
+                // kept order are skipped; all links of a deleted order move to the kept one.
                 foreach (var delNz in delNZs.Skip(1).Where(f => f.dbid != savedNZ.dbid))
                 {
                     db.BeginTransaction();
 
                     db
                         .GetTable<TblNarZakaz2Object>()
-                        .Where(f => f.uidObject == delNz.uidObject && f.uidNarZakaz == delNz.dbid)
+                        .Where(f => f.uidNarZakaz == delNz.dbid)
                         .Set(f => f.uidNarZakaz, savedNZ.dbid)
                         .Update();
 

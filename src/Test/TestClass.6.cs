@@ -59,10 +59,9 @@ namespace dornenix.Test
 
                 //SAP calculation set items - delete duplicates
                 //---------------------------------------------
-                var items = db.GetTable<TblSapCalculationSetItems>().Select(f => new { f.dbid, f.uidSet, f.CostItem, f.CostCategoryItem, f.EkubrdService }).ToLookup(f => new { f.CostItem, f.CostCategoryItem, f.EkubrdService });
-                // Keeps the first item of each (CostItem, CostCategoryItem, EkubrdService) group.
-                // uidSet is not part of the key, so items that share these three values are
-                // treated as duplicates even when they belong to different sets.
+                var items = db.GetTable<TblSapCalculationSetItems>().Select(f => new { f.dbid, f.uidSet, f.CostItem, f.CostCategoryItem, f.EkubrdService }).ToLookup(f => new { f.uidSet, f.CostItem, f.CostCategoryItem, f.EkubrdService });
+                // Keeps the first item of each (uidSet, CostItem, CostCategoryItem, EkubrdService)
+                // group, so items of different sets are never duplicates of each other.
                 var delCandidates = items.Where(f => f.Count() > 1).SelectMany(f => f.Skip(1)).Select(f => f.dbid).ToArray();
                 db.GetTable<TblSapCalculationSetItems>().Delete(f => delCandidates.Contains(f.dbid));
 
@@ -83,11 +82,11 @@ namespace dornenix.Test
                 // lookup runs in memory and has no order, so which duplicate survives depends on
                 // the order the rows were read.
                 var delCandidatesFromContract = contracts.Where(f => f.Count() > 1).SelectMany(f => f.Skip(1)).Select(f => f.dbid).ToArray();
-                // The transaction begins here and is never committed in this method. When the
-                // context is disposed, the two deletes below are presumably rolled back.
+                // The two deletes below commit together.
                 db.BeginTransaction();
                 db.GetTable<QUALARA_doc_contract>().Delete(f => delCandidatesFromContract.Contains(f.dbid));
                 db.GetTable<QUALARA_doc_object>().Delete(f => delCandidatesFromContract.Contains(f.dbid));
+                db.CommitTransaction();
             }
         }
 
@@ -166,9 +165,9 @@ namespace dornenix.Test
             {
                 case "uniqueidentifier": return isNullable ? "Guid?" : "Guid";
                 case "bit": return isNullable ? "bool?" : "bool";
-                case "float":
-                // numeric is mapped to float, like the SQL float type.
-                case "numeric": return isNullable ? "float?" : "float";
+                // SQL float is 8 bytes, so double; numeric is exact, so decimal.
+                case "float": return isNullable ? "double?" : "double";
+                case "numeric": return isNullable ? "decimal?" : "decimal";
                 case "int": return isNullable ? "int?" : "int";
                 case "datetime": return isNullable ? "DateTime?" : "DateTime";
                 // nvarchar and varbinary ignore isNullable because string and byte[] are already

@@ -94,11 +94,12 @@ namespace dornenix.Test
 					.Select(f => new {f.uidSmbWell, f.localityName, f.clusterName, f.isInCluster, f.wellName, f.isDeleted})
 					.ToDictionary(f => f.uidSmbWell);
 
-				// Pairs are grouped by work code on the database side and only codes with more
-				// than one row are kept, then the pairs are expanded in memory and deduplicated,
-				// so one code linked twice to the same well can still produce a single line.
+				// Distinct pairs are grouped by work code on the database side and only codes with
+				// more than one well are kept, then the pairs are expanded in memory, so one code
+				// linked twice to the same well is not reported.
 				var sppWithSmbWells = QualaraDataHelper.GetSppWithSmbWellsQuery(context, Identity)
 					.Select(f => new {f.uidSpp, uidSmbGtm = f.uidSmbGtm.Value})
+					.Distinct()
 					.GroupBy(f => f.uidSpp)
 					.Where(g => g.Count() > 1)
 					.ToList()
@@ -109,9 +110,8 @@ namespace dornenix.Test
 				sb.AppendFormat("Spp\tSppName\tSmbId\tsmbName").AppendLine();
 				foreach (var line in sppWithSmbWells)
 				{
-					// Throws KeyNotFoundException when the work code has no row with a non-null
-					// name, because spps2 only holds named codes.
-					var sppName = spps2[line.SppNum];
+					// spps2 only holds named codes; a code without a name gets an empty name.
+					var sppName = spps2.QualaraGetValueOrDefault(line.SppNum);
 					// Throws KeyNotFoundException when the well id has no row in TblSmbWell.
 					var smbWell = smbwells[line.SmbGtm];
 
