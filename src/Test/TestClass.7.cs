@@ -94,14 +94,13 @@ namespace dornenix.Test
 					.Select(f => new {f.uidSmbWell, f.localityName, f.clusterName, f.isInCluster, f.wellName, f.isDeleted})
 					.ToDictionary(f => f.uidSmbWell);
 
-				// Distinct pairs are grouped by work code on the database side and only codes with
-				// more than one well are kept, then the pairs are expanded in memory, so one code
-				// linked twice to the same well is not reported.
+				// Pairs are grouped by work code on the database side and only codes with more
+				// than one distinct well are kept, then the pairs are expanded in memory and
+				// deduplicated, so one code linked twice to the same well is not reported.
 				var sppWithSmbWells = QualaraDataHelper.GetSppWithSmbWellsQuery(context, Identity)
 					.Select(f => new {f.uidSpp, uidSmbGtm = f.uidSmbGtm.Value})
-					.Distinct()
 					.GroupBy(f => f.uidSpp)
-					.Where(g => g.Count() > 1)
+					.Where(g => g.Select(f => f.uidSmbGtm).Distinct().Count() > 1)
 					.ToList()
 					.SelectMany(g => g.Select(f => new { SppNum = g.Key, SmbGtm = f.uidSmbGtm }))
 					.Distinct()
