@@ -44,12 +44,10 @@ namespace Qualara.Scheduler.Tests
 				Support.Sql("INSERT INTO TblNarZakaz (dbid, fileBytes, uidSmbCluster, timeCreation) VALUES (@p0, @p1, @p2, NOW())", order, file, cluster);
 			// Each order already has a link of its own; two more linked orders have no file.
 			var noFile = new[] { Guid.NewGuid(), Guid.NewGuid() };
+			foreach (var order in noFile)
+				Support.Sql("INSERT INTO TblNarZakaz (dbid, timeCreation) VALUES (@p0, NOW())", order);
 			foreach (var (order, linked) in new[] { (order1, object1), (order2, object2), (noFile[0], Guid.NewGuid()), (noFile[1], Guid.NewGuid()) })
-			{
-				if (noFile.Contains(order))
-					Support.Sql("INSERT INTO TblNarZakaz (dbid, timeCreation) VALUES (@p0, NOW())", order);
 				Support.Sql("INSERT INTO TblNarZakaz2Object (dbid, uidNarZakaz, uidObject) VALUES (@p0, @p1, @p2)", Guid.NewGuid(), order, linked);
-			}
 			foreach (var (sheet, name) in new[] { (sheetPrefix, "Скв 101 бис"), (sheetSimilar, "Скважина 1234567"), (sheetOther, "Скв 2020") })
 				Support.Sql("INSERT INTO TblNarZakazWell (dbid, uidNarZakaz, sheetName) VALUES (@p0, @p1, @p2)", sheet, order1, name);
 			foreach (var (well, wellCompany, name) in new[] { (wellPrefix, company, "Скв 101"), (wellSimilar, company, "Скважина 1234568"), (wellOther, company, "Скв 2021"), (wellOtherCompany, Guid.NewGuid(), "Скв 101") })
