@@ -1,4 +1,4 @@
-// Facade of System.Threading.Tasks.Extensions for Mono (PLAN.md): Mono's mscorlib already holds
+// Facade of System.Threading.Tasks.Extensions for Mono: Mono's mscorlib already holds
 // ValueTask and its helpers, so this assembly, with the name, version and public key of the
 // package's own, forwards them there. linq2db then sees one ValueTask type, not two.
 using System.Reflection;
