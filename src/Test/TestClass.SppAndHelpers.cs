@@ -45,7 +45,7 @@ namespace dornenix.Test
 					// dropped before counting, so a name is reported only when at least two codes
 					// with a nonzero balance share it.
 					var sppsData = group
-						.Select(f => new {f, Ammount = sppMap.QualaraGetValueOrDefault(f)})
+						.Select(f => new {f, Ammount = sppMap.GetValueOrDefault(f)})
 						.Where(f => !FloatHelper.IsZero(f.Ammount))
 						.ToArray();
 
@@ -110,7 +110,7 @@ namespace dornenix.Test
 				foreach (var line in sppWithSmbWells)
 				{
 					// spps2 only holds named codes; a code without a name gets an empty name.
-					var sppName = spps2.QualaraGetValueOrDefault(line.SppNum);
+					var sppName = spps2.GetValueOrDefault(line.SppNum);
 					// Throws KeyNotFoundException when the well id has no row in TblSmbWell.
 					var smbWell = smbwells[line.SmbGtm];
 

@@ -43,4 +43,13 @@ namespace CodeJam.Collections
 			return source.Where(item => seen.Add(keySelector(item)));
 		}
 	}
+
+	public static class DictionaryExtensions
+	{
+		/// <summary>The value of the key, or the default of its type where the key is missing.</summary>
+		public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+		{
+			return dictionary.TryGetValue(key, out var value) ? value : default;
+		}
+	}
 }

@@ -33,11 +33,6 @@ namespace qualara.Helpers
 
 	public static class CollectionHelper
 	{
-		public static TValue QualaraGetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
-		{
-			return dictionary.TryGetValue(key, out var value) ? value : default;
-		}
-
 		/// <summary>The runs of items between separators; the separators and empty runs are left out.</summary>
 		public static IEnumerable<T[]> Split<T>(this IEnumerable<T> source, Func<T, bool> isSeparator)
 		{
