@@ -165,7 +165,7 @@ namespace dornenix.Test
             ReportData reportInfo = new ReportData
             {
                 Dbid = Guid.Empty,
-                ReportID = new Guid("53D31F93-B26D-48E1-AE52-7CA179D67E48"),
+                ReportID = QualaraReportHelper.КПЭ_По_Бурению_И_ЗБС,
                 DateFrom = new DateTime(2019, 1, 31),
                 InclusiveDateTo = new DateTime(2019, 2, 1),
                 ObjectsType = v_company_structure.company, //ПРЕДПРИЯТИЯ
@@ -188,7 +188,7 @@ namespace dornenix.Test
             ReportData reportInfo = new ReportData
             {
                 Dbid = Guid.Empty,
-                ReportID = new Guid("53D31F93-B26D-48E1-AE52-7CA179D67E48"),
+                ReportID = QualaraReportHelper.КПЭ_По_Бурению_И_ЗБС,
                 DateFrom = new DateTime(2019, 1, 31),
                 InclusiveDateTo = new DateTime(2019, 2, 28),
                 ObjectsType = v_company_structure.company, //ПРЕДПРИЯТИЯ
@@ -210,7 +210,7 @@ namespace dornenix.Test
             ReportData reportInfo = new ReportData
             {
                 Dbid = Guid.Empty,
-                ReportID = new Guid("53D31F93-B26D-48E1-AE52-7CA179D67E48"),
+                ReportID = QualaraReportHelper.КПЭ_По_Бурению_И_ЗБС,
                 DateFrom = new DateTime(2019, 7, 16),
                 InclusiveDateTo = new DateTime(2019, 7, 16),
                 ObjectsType = v_company_structure.company, //ПРЕДПРИЯТИЯ
