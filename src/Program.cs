@@ -494,8 +494,7 @@ namespace dornenix {
 							service.SendRatingReport(item);
 							break;
 						default:
-							var error = $"Неизвестный тип отчёта для рассылки {item.Report}";
-							Log.Error(error);
+							Log.Error($"Неизвестный тип отчёта для рассылки {item.Report}");
 							break;
 					}
 					// Written after each item, so if a later item throws, items already sent are

@@ -42,7 +42,7 @@ namespace dornenix.Test
                     if (fileBytes != null)
                     {
                         var hash = QualaraDataHelper.ComputeHashAsString(md5Hash, fileBytes);
-                        var u = db.GetTable<TblNarZakaz>()
+                        db.GetTable<TblNarZakaz>()
                             .Where(f => f.dbid == nzId)
                             .Set(f => f.hashValue, hash)
                             .Update();

@@ -100,7 +100,7 @@ namespace dornenix.Test
                 DateTime.Parse("2016-01-01"), DateTime.Parse("2016-03-31"),
                 new[] {"ropGs", "ropNns"},
                 ParameterOut.PeriodGroupModeEnum.Daily,
-                ParameterOut.ObjectGroupModeEnum.Well, new Guid?(Guid.Empty)
+                ParameterOut.ObjectGroupModeEnum.Well, Guid.Empty
             );
             var data4 = qualara.reports.QualaraReportHelper.CreateAnalylicChart(0, ParameterOut.PeriodGroupModeEnum.Daily,
                 ParameterOut.ObjectGroupModeEnum.Well, new[] {p4});
@@ -128,7 +128,7 @@ namespace dornenix.Test
                 new[] {"ropGs", "ropNns"},
                 ParameterOut.PeriodGroupModeEnum.Daily,
                 ParameterOut.ObjectGroupModeEnum.DrillRigCluster,
-                new Guid?(Guid.Parse("C595159E-E644-4EA9-85A4-B6B461DDC3A3"))
+                Guid.Parse("C595159E-E644-4EA9-85A4-B6B461DDC3A3")
             );
             var data6 = qualara.reports.QualaraReportHelper.CreateAnalylicChart(0, ParameterOut.PeriodGroupModeEnum.Daily,
                 ParameterOut.ObjectGroupModeEnum.Well, new[] {p6});

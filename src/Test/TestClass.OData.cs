@@ -92,8 +92,7 @@ namespace dornenix.Test
             iresult = options.OrderBy.ApplyTo(iresult, settings);
          }
          // Filter and orderby keep the element type, so the cast back to T holds.
-         result = iresult.Cast<T>().ToArray();
-         return result;
+         return iresult.Cast<T>().ToArray();
       }
    }
 }

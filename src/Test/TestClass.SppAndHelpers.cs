@@ -197,7 +197,7 @@ namespace dornenix.Test
 		{
 			using (var ctx = QualaraDataHelper.CreateWellsiteContext())
 			{
-			    var esitimate = QualaraAnaliticHelperEx.GetEstimate(ctx, Identity, new Guid("0C4AD93D-8268-4CCB-8908-432114BF1F37"));
+			    QualaraAnaliticHelperEx.GetEstimate(ctx, Identity, new Guid("0C4AD93D-8268-4CCB-8908-432114BF1F37"));
 			}
 		}
 

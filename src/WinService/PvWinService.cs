@@ -102,11 +102,10 @@ namespace dornenix.WinService
         {
             // A null command line gives the installer no extra options; UseNewContext gives it a
             // fresh context for each run.
-            AssemblyInstaller installer = new AssemblyInstaller(asm, null)
+            return new AssemblyInstaller(asm, null)
             {
                 UseNewContext = true
             };
-            return installer;
         }
         internal static void StartService()
         {
