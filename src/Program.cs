@@ -359,7 +359,7 @@ namespace dornenix {
 			return last;
 		}
 
-		private static void SetLastActionDate(QualaraContext ctx, IIdentity identity, string lastUncategorizedMailDate)
+		private static void SetLastActionDate(QualaraContext ctx, IIdentity identity, string key)
 		{
 			ctx.APP_ref_application.InsertOrUpdate(() => new APP_ref_application
 			{
@@ -379,7 +379,7 @@ namespace dornenix {
 					dbid = Guid.NewGuid(),
 					userName = identity.Name,
 					uidApp = CeresModule.SvcId,
-					key = lastUncategorizedMailDate,
+					key = key,
 					contents = dtBuffer
 				},
 				f => new APP_settings
@@ -390,7 +390,7 @@ namespace dornenix {
 				{
 					userName = identity.Name,
 					uidApp = CeresModule.SvcId,
-					key = lastUncategorizedMailDate
+					key = key
 				});
 
 		}
